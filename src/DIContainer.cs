@@ -45,7 +45,7 @@ namespace Resto.Front.Api.DrabeDex
             services.AddSingleton<SettingsService>();
 
             services.AddSingleton<IChequeTaskProcessor, T88InvoiceServiceChequeTask>();
-            services.AddSingleton<IReferenceDataManager, ReferenceDataManager>();
+            services.AddSingleton<IReferenceDataManager, Services.ReferenceManager.ReferenceDataManager>();
             services.AddSingleton<IT88InvoiceServiceApi, T88InvoiceServiceApi>();
             services.AddSingleton<IInvoiceFactory, InvoiceFactory>();
             services.AddSingleton<IPositionFactory, PositionFactory>();
@@ -53,7 +53,7 @@ namespace Resto.Front.Api.DrabeDex
             services.AddSingleton<IVatManager, VatManager>();
             services.AddSingleton<IPaymentTypeManager, PaymentTypeManager>();
             services.AddSingleton<IDocumentPrinter, DocumentPrinter>();
-            services.AddHostedService<ChequeCopy>();
+            services.AddHostedService<Services.EventHandlers.ChequeCopy>();
             services.AddHostedService<BeforeOrganizationDetailsEdited>();
 
             // A typed client is transient, so each resolution gets a fresh HttpClient from the

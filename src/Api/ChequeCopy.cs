@@ -1,4 +1,5 @@
 using System.Linq;
+using Microsoft.Extensions.DependencyInjection;
 using Resto.Front.Api.UI;
 
 namespace Resto.Front.Api.DrabeDex.Api
@@ -29,7 +30,7 @@ namespace Resto.Front.Api.DrabeDex.Api
 
             // The wrapper is built before the null check below, so it is created around a null
             // order when no order is found.
-            var orderWrapper = new Models.OrderDataWrappers.OrderWrapper(order);
+            var orderWrapper = new Models.OrderDataWrappers.OrderWrapper(DIContainer.Instance.ServiceHost.Services.GetService<PositionFactory.IPositionFactory>(), order);
 
             Helpers.Log.Info($"orderNumber:{orderNumber}\norder:{order}");
 
@@ -39,11 +40,11 @@ namespace Resto.Front.Api.DrabeDex.Api
                 return;
             }
 
-            var invoiceResult = T88InvoiceServiceApi.Instance.CopyInvoice(order);
+            var invoiceResult = DIContainer.Instance.ServiceHost.Services.GetService<IT88InvoiceServiceApi>().CopyInvoice(order);
 
             Helpers.Log.Info($"InvoiceResult: {invoiceResult}");
 
-            T88InvoiceServiceChequeTask.PrintInvoice(orderWrapper, invoiceResult);
+            DIContainer.Instance.ServiceHost.Services.GetService<Services.DocumentPrinter.IDocumentPrinter>().PrintInvoice(orderWrapper, invoiceResult);
         }
     }
 }

@@ -96,7 +96,7 @@ namespace Resto.Front.Api.DrabeDex.Api
 
 			// An advance payment resets the refunded flag and records the prepaid total, which is
 			// the sum of the payment amounts, so a later refund knows how much to reverse.
-			if (ireuest.InvoiceType == DocumentType.Advance && ireuest.TransactionType == TransactionType.Payment)
+			if (ireuest.InvoiceType == DocumentType.Advance && ireuest.TransactionType == TransactionType.Normal)
 			{
 				_referenceDataManager.SetIsPrepayRefunded(order.Id, false);
 				_referenceDataManager.UpdatePrepaymentSum(order.Id,

@@ -7,7 +7,6 @@ using System.Globalization;
 using Resto.Front.Api.Data.Assortment;
 using Resto.Front.Api.Data.Device.Tasks;
 using Resto.Front.Api.Data.Organization.Sections;
-using Resto.Front.Api.Data.Orders.Payments;
 using Resto.Front.Api.Data.Taxes;
 using Resto.Front.Api.DrabeDex.Api.Models;
 using Resto.Front.Api.DrabeDex.Api.Models.OrderDataWrappers;

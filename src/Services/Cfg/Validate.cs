@@ -29,12 +29,12 @@ namespace Resto.Front.Api.DrabeDex.Services.Cfg {
         }
 
         public bool IsValidConfig(out string error) {
-            PluginLog.StartMethod();
-            PluginLog.DebugInfo("Current settings :", _settingsProvider);
+            PluginLog.StartMethod(_log);
+            PluginLog.DebugInfo(_log, "Current settings :", _settingsProvider);
 
             bool result = CheckSetting(out error);
 
-            PluginLog.FinishMethod();
+            PluginLog.FinishMethod(_log);
             return result;
         }
 

@@ -23,7 +23,7 @@ namespace Resto.Front.Api.DrabeDex.Services.DocumentPrinter {
                 return;
             }
 
-            PluginLog.DebugInfo($"printing document: {order.Id}");
+            PluginLog.DebugInfo(PluginContext.Log, $"printing document: {order.Id}");
             PluginContext.Operations.Print(printerQueueRef, GenerateDocument(invoiceResult), false);
         }
 
@@ -36,7 +36,7 @@ namespace Resto.Front.Api.DrabeDex.Services.DocumentPrinter {
 
         private static IEnumerable<XElement> GetRender(InvoiceResult invoiceResult)
         {
-            PluginLog.StartMethod();
+            PluginLog.StartMethod(PluginContext.Log);
             // Journal is split on '\n' only; each line is trimmed, so any trailing '\r' is
             // dropped.
             var lines = invoiceResult.Journal.Trim().Split('\n');
@@ -53,7 +53,7 @@ namespace Resto.Front.Api.DrabeDex.Services.DocumentPrinter {
                 new XElement(defaultTag,
                     lines[lines.Length - 1].Trim()); // the QRcode's last row requires no additional tag
             // Runs only once the sequence is fully enumerated.
-            PluginLog.FinishMethod();
+            PluginLog.FinishMethod(PluginContext.Log);
         }
     }
 }

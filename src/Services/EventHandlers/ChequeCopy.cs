@@ -38,13 +38,13 @@ namespace Resto.Front.Api.DrabeDex.Services.EventHandlers {
         /// the service.
         /// </summary>
         private void OnCopyButtonClick((IViewManager viewManager, IReceiptPrinter receiptPrinter) actParams) {
-            PluginLog.StartMethod();
+            PluginLog.StartMethod(PluginContext.Log);
 
             var orderNumberResult =
                 actParams.viewManager.ShowInputDialog(
                     string.Format("Enter order number"),
                     InputDialogTypes.Number);
-            PluginLog.DebugInfo($"orderNumberResult: {orderNumberResult}");
+            PluginLog.DebugInfo(PluginContext.Log, $"orderNumberResult: {orderNumberResult}");
 
             if (orderNumberResult == null) {
                 return;
@@ -61,7 +61,7 @@ namespace Resto.Front.Api.DrabeDex.Services.EventHandlers {
             // The wrapper is built before the null check, so OrderWrapper receives a null order
             // when none matches.
             OrderWrapper orderWrapper = new OrderWrapper(_positionFactory, order, null);
-            PluginLog.DebugInfo($"orderNumber:{orderNumber}\norder:{order}");
+            PluginLog.DebugInfo(PluginContext.Log, $"orderNumber:{orderNumber}\norder:{order}");
             if (order == null) {
                 actParams.viewManager.ShowErrorPopup("Order not found", null);
                 return;
@@ -70,10 +70,10 @@ namespace Resto.Front.Api.DrabeDex.Services.EventHandlers {
             // The copy is requested only after the order is found; a failed request throws out of
             // the click handler and nothing is printed.
             var invoiceResult = _t88Api.CopyInvoice(order);
-            PluginLog.DebugInfo($"InvoiceResult: {invoiceResult}");
+            PluginLog.DebugInfo(PluginContext.Log, $"InvoiceResult: {invoiceResult}");
 
             _documentPrinter.PrintInvoice(orderWrapper, invoiceResult);
-            PluginLog.FinishMethod();
+            PluginLog.FinishMethod(PluginContext.Log);
         }
 
         public Task StartAsync(CancellationToken cancellationToken) {

@@ -30,8 +30,8 @@ namespace Resto.Front.Api.DrabeDex.Services.Http
         /// thrown as T88RequestException carrying the parsed error body.
         /// </summary>
         public string SendRequest(string endpoint, HttpMethod method, string parameters = null, string requestId = null) {
-            PluginLog.StartMethod();
-            PluginLog.DebugInfo($"Endpoint: {endpoint}\n method: {method}\n parameters: {parameters}\n requestId: {requestId}");
+            PluginLog.StartMethod(PluginContext.Log);
+            PluginLog.DebugInfo(PluginContext.Log, $"Endpoint: {endpoint}\n method: {method}\n parameters: {parameters}\n requestId: {requestId}");
 
             var requestMessage = new HttpRequestMessage(method, endpoint);
             // The RequestId header is sent only when an id is given; null or empty sends none.
@@ -56,12 +56,12 @@ namespace Resto.Front.Api.DrabeDex.Services.Http
             // deserialized; a non-JSON error body makes the deserialization throw instead.
             if (!task.Result.IsSuccessStatusCode) {
                 Error error = JsonConvert.DeserializeObject<Error>(content);
-                PluginLog.DebugError($"Request error: {error}");
+                PluginLog.DebugError(PluginContext.Log, $"Request error: {error}");
                 throw new T88RequestException(task.Result.StatusCode, error);
             }
 
-            PluginLog.DebugInfo("Request result: " + content);
-            PluginLog.FinishMethod();
+            PluginLog.DebugInfo(PluginContext.Log, "Request result: " + content);
+            PluginLog.FinishMethod(PluginContext.Log);
             return content;
         }
 
@@ -75,7 +75,7 @@ namespace Resto.Front.Api.DrabeDex.Services.Http
                 return JsonExtension.DeserializeFromJson<T>(SendRequest(endpoint, method, parameters.SerializeToJson(), requestId));
             }
             catch (HttpRequestException e) {
-                PluginLog.DebugError($"Request failed: {endpoint}, " + e.Message, e);
+                PluginLog.DebugError(PluginContext.Log, $"Request failed: {endpoint}, " + e.Message, e);
                 throw new DeviceException();
             }
         }

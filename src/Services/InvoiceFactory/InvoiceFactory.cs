@@ -12,6 +12,7 @@ using Resto.Front.Api.DrabeDex.Extension;
 using Resto.Front.Api.DrabeDex.Services.Cfg;
 using Resto.Front.Api.DrabeDex.Services.PaymentTypeManager;
 using Resto.Front.Api.DrabeDex.Services.ReferenceManager;
+using ReferenceData = Resto.Front.Api.DrabeDex.Services.ReferenceManager.ReferenceData;
 
 namespace Resto.Front.Api.DrabeDex.Services.InvoiceFactory
 {

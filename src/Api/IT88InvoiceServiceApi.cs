@@ -1,0 +1,21 @@
+using System;
+using Resto.Front.Api.Data.Device.Tasks;
+using Resto.Front.Api.Data.Orders;
+using Resto.Front.Api.DrabeDex.Api.Models;
+using Resto.Front.Api.DrabeDex.Api.Models.OrderDataWrappers;
+
+namespace Resto.Front.Api.DrabeDex.Api
+{
+	internal interface IT88InvoiceServiceApi
+	{
+		void CheckAttention();
+
+		(InvoicesRequest requrst, InvoiceResult result) CreateInvoice(ChequeTask chequeTask, Guid? PastOrderId = null);
+
+		InvoiceResult CopyInvoice(IOrder order);
+
+		InvoiceResult StornAdvancedPayment(ChequeTask chequeTask, OrderWrapper order);
+
+		InvoiceResult StornAdvancedPayment(ChequeTask chequeTask, OrderWrapper order, decimal sum);
+	}
+}
