@@ -116,6 +116,7 @@ namespace Resto.Front.Api.DrabeDex.Tests
             Assert.Equal(new[] { "Prepayment|1|1500.00|1500|A,B" }, Items(reversal.Positions));
             Assert.Equal(new[] { "300|1", "200|0" }, Payments(reversal));
             Assert.Equal(DocumentType.Normal, plugin.Requests[3].InvoiceType);
+            Assert.Equal(new[] { "300|1", "200|0" }, Payments(plugin.Requests[3]));
         }
 
         [Fact]

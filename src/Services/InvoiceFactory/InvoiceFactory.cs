@@ -271,7 +271,7 @@ namespace Resto.Front.Api.DrabeDex.Services.InvoiceFactory
         private InvoicesRequest CreatePartialAdvancePaymentRefund(ChequeTask chequeTask, OrderWrapper order, ReferenceData referenceData = null)
         {
             var result = CreateAdvanceRefundPrototype(chequeTask, order, referenceData);
-            var payment = chequeTask.CashPayments;
+            var payment = new List<ChequePayment>(chequeTask.CashPayments);
             payment.AddRange(chequeTask.CardPayments);
             // Payments are grouped by their mapped payment type, so cash and card lines that map
             // to the same type become a single payment.
