@@ -60,7 +60,8 @@ namespace Resto.Front.Api.DrabeDex.Tests
         public void SaleIsFiscalizedAndItsJournalPrintedOnTheBillPrinterOfTheOrdersSection()
         {
             var order = Order(1, 1, Line("1001", 1, 300), Line("1001", 1, 300), Line("1002", 1, 1200));
-            plugin.Reset(order);
+            var takeaway = Order(9, 0, Line("1001", 1, 300));
+            plugin.Reset(order, takeaway);
             var cheque = Cheque(order, 1800, Pay("Cash", 800));
             cheque.CardPayments.Add(Pay("Voucher", 1000));
             cheque.CustomerDetailsInfo = new CustomerDetailsInfo { Code = "10:123456789" };
@@ -78,6 +79,9 @@ namespace Resto.Front.Api.DrabeDex.Tests
             Assert.Contains("Total Purchase:                  1800.00", printed);
             Assert.Contains(plugin.Reference(order).ReferenceDocumentNumber, printed);
             Assert.Contains("[QR code] http://127.0.0.1:", printed);
+
+            Host.PrintCheque(Cheque(takeaway, 300, Pay("Cash", 300)));
+            Assert.StartsWith("printed on Receipt printer:", Host.Printed.Last());
         }
 
         [Fact]
@@ -179,15 +183,14 @@ namespace Resto.Front.Api.DrabeDex.Tests
         public void OrganizationDetailsOnAFullyPrepaidOrderTurnThePrepaymentIntoAPayment()
         {
             var order = Order(7, 1, Line("1001", 1, 300));
-            order.Payments.Add(Paid("Card", 300, prepay: true));
+            order.Payments.AddRange(new[] { Paid("Cash", 0), Paid("Card", 200, prepay: true), Paid("Cash", 100, prepay: true) });
             plugin.Reset(order);
             Host.Answers.Enqueue(true);
 
             Host.EditOrganizationDetails(order);
 
             Assert.Contains("Prepayment will be removed and added as normal payment", Assert.Single(Host.Popups));
-            var payment = Assert.Single(order.Payments);
-            Assert.Equal(("Card", 300m, false), (payment.Type, payment.Sum, payment.IsPrepay));
+            Assert.Equal(new[] { "Cash 0 False", "Card 200 False", "Cash 100 False" }, order.Payments.Select(p => $"{p.Type} {p.Sum} {p.IsPrepay}"));
         }
 
         [Fact]

@@ -1,13 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Net.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Resto.Front.Api.Data.Device.Tasks;
 using Resto.Front.Api.Data.Orders;
 using Resto.Front.Api.DrabeDex.Api.Enums;
+using Resto.Front.Api.DrabeDex.Api.EqualityComparers;
 using Resto.Front.Api.DrabeDex.Api.Models;
 using Resto.Front.Api.DrabeDex.Api.PositionFactory;
+using Resto.Front.Api.DrabeDex.Properties;
 using Resto.Front.Api.DrabeDex.Resources;
+using Resto.Front.Api.DrabeDex.Services.Cfg;
+using Resto.Front.Api.DrabeDex.Services.Http;
 using Resto.Front.Api.DrabeDex.Services.VatManager;
 using Resto.Front.Api.Exceptions;
 using Resto.Front.Api.Stub;
@@ -59,6 +64,8 @@ namespace Resto.Front.Api.DrabeDex.Tests
             }, Items(positions));
             Assert.Equal(new[] { "00001001", "00001002", "00002001", "00001003", "12345678", "00003001", "00004001", "00002001" },
                 positions.Select(p => p.Gtin));
+            var noModifiers = new ProductItem { Product = "1001", Price = 300, Modifiers = null };
+            Assert.True(new ProductItemComparer().Equals(noModifiers, new ProductItem { Product = "1001", Price = 300, Modifiers = null }));
         }
 
         [Theory]
@@ -94,6 +101,36 @@ namespace Resto.Front.Api.DrabeDex.Tests
         }
 
         [Fact]
+        public void AFullReversalReturnsEachPaymentTypeOnlyItsShareOfTheOrder()
+        {
+            var order = Order(9, 1, Line("1002", 1, 1000));
+            plugin.Reset(order);
+            var advance = Advance(order, 1000, Advance1, Sale("1002", 1000, ChequeTransferType.Prepay));
+            advance.CashPayments[0].Sum = 600;
+            advance.CardPayments.Add(Pay("Card", 400));
+            Host.PrintCheque(advance);
+            order.Payments.Add(Paid("Cash", 1000, prepay: true));
+
+            Host.PrintCheque(Cheque(order, 1000, Pay("Cash", 1000)));
+
+            Assert.Equal(new[] { "600|1", "400|2" }, Payments(plugin.Requests[1]));
+        }
+
+        [Fact]
+        public void AFullReversalWithoutReferenceDataIsLeftToTheDeviceToRefuse()
+        {
+            var order = Order(10, 1, Line("1001", 1, 300));
+            order.Payments.Add(Paid("Cash", 300, prepay: true));
+            plugin.Reset(order);
+            Host.AddOrUpdateCustomData("PrepaymentRefunded_" + order.Id, "False");
+
+            var error = Assert.Throws<PaymentActionFailedException>(() => Host.PrintCheque(Cheque(order, 300, Pay("Cash", 300))));
+
+            Assert.Contains("2800 - ", error.Message);
+            Assert.Empty(Assert.Single(plugin.Requests).Payments);
+        }
+
+        [Fact]
         public void TwoPrepaymentsAreReversedInPartFromTheClosingChequesSalesAndPayments()
         {
             var order = Order(3, 1, Line("1002", 1, 1200), Line("1001", 1, 300));
@@ -112,7 +149,7 @@ namespace Resto.Front.Api.DrabeDex.Tests
             Host.PrintCheque(closing);
 
             var reversal = plugin.Requests[2];
-            Assert.Equal((DocumentType.Advance, TransactionType.Refund, 1000m), (reversal.InvoiceType, reversal.TransactionType, reversal.TotalAmount));
+            Assert.Equal((DocumentType.Advance, TransactionType.Refund, 1500m), (reversal.InvoiceType, reversal.TransactionType, reversal.TotalAmount));
             Assert.Equal(new[] { "Prepayment|1|1500.00|1500|A,B" }, Items(reversal.Positions));
             Assert.Equal(new[] { "300|1", "200|0" }, Payments(reversal));
             Assert.Equal(DocumentType.Normal, plugin.Requests[3].InvoiceType);
@@ -132,6 +169,7 @@ namespace Resto.Front.Api.DrabeDex.Tests
             var refund = new ChequeTask { OrderId = Guid.NewGuid(), IsRefund = true, ResultSum = 1800, CashPayments = { Pay("Cash", 1800) } };
 
             Host.PrintCheque(refund, order.Id);
+            Assert.False(Api.ReferenceDataManager.GetOrderCloseData(refund));
 
             var request = plugin.Requests.Last();
             Assert.Equal(TransactionType.Refund, request.TransactionType);
@@ -177,6 +215,18 @@ namespace Resto.Front.Api.DrabeDex.Tests
             Host.Data.CafeSessionOpenedHoursAgo = 23.9;
             plugin.Device.RefuseAttention = true;
             Assert.Equal("FR88: cannot reach service", Assert.Throws<PaymentActionFailedException>(() => Host.PrintCheque(cheque)).Message);
+            var closedPort = PluginFixture.StartDevice();
+            closedPort.Dispose();
+            Settings.Default["Port"] = closedPort.Port;
+            try
+            {
+                var client = new HttpAPIClient(new HttpClient(), new SettingsService());
+                Assert.Throws<DeviceException>(() => client.SendRequest<InvoiceResult, InvoicesRequest>("/api/v3/invoices", HttpMethod.Post));
+            }
+            finally
+            {
+                Settings.Default["Port"] = plugin.Device.Port;
+            }
 
             Assert.Empty(plugin.Requests);
             Assert.Empty(Host.Printed);

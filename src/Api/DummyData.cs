@@ -79,7 +79,7 @@ namespace Resto.Front.Api.DrabeDex.Api
               ""tin"": ""HIHKLIKJ"",
               ""locationName"": ""Example Trade doo"",
               ""address"": ""Exampleton Boulevard 7"",
-              ""address"": ""Vinca"",
+              ""district"": ""Vinca"",
               ""mrc"": ""99-0100-GFB38TO0""
             }
             ";

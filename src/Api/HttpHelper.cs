@@ -43,12 +43,12 @@ namespace Resto.Front.Api.DrabeDex.Api
             if(parameters != null)
                 request.Content = new StringContent(parameters);
 
-            // Blocks on the async call. Failures surface as AggregateException, not as
-            // HttpRequestException.
+            // Blocks on the async call. GetResult rethrows a failure as itself, so an
+            // HttpRequestException reaches the caller unwrapped.
             Task<HttpResponseMessage> httpResult = httpClient.SendAsync(request);
-            httpResult.Wait();
+            httpResult.GetAwaiter().GetResult();
             Task<string> task2 = httpResult.Result.Content.ReadAsStringAsync();
-            task2.Wait();
+            task2.GetAwaiter().GetResult();
             string resultBody = task2.Result;
 
             if (!httpResult.Result.IsSuccessStatusCode)

@@ -61,12 +61,15 @@ namespace Resto.Front.Api.DrabeDex.Api
 
         /// <summary>
         /// Returns true when the amount stored earlier is greater than the current amount. Returns
-        /// false when no amount is stored. Unlike SetOrderCloseData, it does not check for a null
-        /// order.
+        /// false when no amount is stored or the order is not found.
         /// </summary>
         internal static bool GetOrderCloseData(ChequeTask chequeTask)
         {
             var order = PluginContext.Operations.TryGetOrderById(chequeTask.OrderId);
+            if (order == null)
+            {
+                return false;
+            }
 
             if (!decimal.TryParse(PluginContext.Operations.TryGetCustomData(OrderInvoiceKey(order, chequeTask)),
                 out var lastSum))

@@ -178,7 +178,8 @@ namespace Resto.Front.Api.DrabeDex.Helpers
         private static InvoicesRequest CreateAdvanceRefundPrototype(ChequeTask chequeTask, OrderWrapper order, ReferenceData referenceData = null)
         {
             var result = InvoicePrototype(chequeTask, order, referenceData);
-            // The refund total is the sum of closed prepayments only, not the cheque sum.
+            // The refund total is the sum of closed prepayments only, not the cheque sum; a partial
+            // refund then takes the cheque's sum instead.
             result.TotalAmount = order.Payments.Where(p => p.IsPrepay && p.Status == PaymentStatus.Closed).Sum(p => p.Sum);
             result.InvoiceType = DocumentType.Advance;
             result.TransactionType = TransactionType.Refund;
@@ -209,27 +210,29 @@ namespace Resto.Front.Api.DrabeDex.Helpers
         {
             var result = CreateAdvanceRefundPrototype(chequeTask, order, referenceData);
             var prepaymentSum = ReferenceDataManager.PrepaymentSum(order.Id);
+            var rest = order.ResultSum;
             result.Payments = new List<Payment>();
+            // Without reference data there are no payments.
             result.Payments.AddRange(
-                referenceData.ReferencePayments
+                referenceData?.ReferencePayments
                     .GroupBy(p => p.PaymentType)
                     .Select(pGr =>
                     {
                         var amount = pGr.Sum(p => p.Amount);
-                        // When the prepayment covers the order, each payment-type group is set to
-                        // the order total rather than its own sum. With two payment types, each
-                        // group carries the full order total.
+                        // When the prepayment covers the order, the payment-type groups together
+                        // return the order total, each group taking at most its own sum.
                         if (prepaymentSum >= order.ResultSum)
                         {
                             //вернуть сумму предоплаты
-                            amount = order.ResultSum;
+                            amount = System.Math.Min(amount, rest);
+                            rest -= amount;
                         }
                         return new Payment
                         {
                             Amount = amount,
                             PaymentType = pGr.Key
                         };
-                    }));
+                    }) ?? Enumerable.Empty<Payment>());
 
             return result;
         }
@@ -237,10 +240,10 @@ namespace Resto.Front.Api.DrabeDex.Helpers
         private static InvoicesRequest CreatePartialAdvancePaymentRefund(ChequeTask chequeTask, OrderWrapper order, ReferenceData referenceData = null)
         {
             var result = CreateAdvanceRefundPrototype(chequeTask, order, referenceData);
-            var payments = chequeTask.CashPayments;
-            // CashPayments is extended in place, so the card payments also stay appended to the
-            // task's own CashPayments list after this call; calling it twice on the same task
-            // would count card payments twice.
+            // Positions and payments cover only this cheque, and so does the total.
+            result.TotalAmount = chequeTask.ResultSum;
+            // A copy, so the task's own CashPayments list stays as it is.
+            var payments = new List<ChequePayment>(chequeTask.CashPayments);
             payments.AddRange(chequeTask.CardPayments);
             result.Payments = new List<Payment>();
             result.Payments.AddRange(

@@ -51,7 +51,7 @@ namespace Resto.Front.Api.DrabeDex.Helpers
 
             return PluginContext
                 .Operations.GetTerminalsGroupRestaurantSections(RestaurantHelpers.CurrentGroup)
-                .SingleOrDefault(s => s.Tables.Contains(order.Tables?[0]));
+                .SingleOrDefault(s => s.Tables.Contains(order.Tables?.FirstOrDefault()));
         }
 
         /// <summary>

@@ -20,11 +20,10 @@ namespace Resto.Front.Api.DrabeDex.Api.EqualityComparers
 			if (x.Product.Id == y.Product.Id &&
 				x.Price == y.Price)
 			{
-				// If both lists are null the counts match, and SequenceEqual then throws on the
-				// null source.
+				// Two null lists are equal; a null and a non-null list differ in count.
 				if (x.AssignedModifiers?.Count() == y.AssignedModifiers?.Count())
-					return x.AssignedModifiers
-						.SequenceEqual(y.AssignedModifiers, new AssignedModifierComparer());
+					return x.AssignedModifiers?
+						.SequenceEqual(y.AssignedModifiers, new AssignedModifierComparer()) ?? true;
 			}
 			return false;
 		}

@@ -50,18 +50,19 @@ namespace Resto.Front.Api.DrabeDex.Services.EventHandlers {
                 return;
             }
 
-            // Only the first payment item on the payment screen is replaced; it is deleted and
+            // Every prepayment item on the payment screen is replaced; each is deleted and
             // re-added with the same sum, data and type.
             PluginContext.Operations.TryEditCurrentPaymentScreen(tParams => {
-                var pItem = tParams.context.Payments.FirstOrDefault();
-                tParams.service.DeletePaymentItem(pItem, tParams.order, tParams.service.GetDefaultCredentials());
-                tParams.service.AddPaymentItem(pItem.Sum,
-                    pItem.AdditionalData as IPaymentItemAdditionalData, pItem.Type, tParams.order,
-                    tParams.service.GetDefaultCredentials());
-                // Hack: TryEditCurrentPaymentScreen не обновляет элемент из оригинального заказа
-                PluginContext.Operations.DeletePaymentItem(pItem,
-                    PluginContext.Operations.GetOrderById(tParams.context.OrderId),
-                    PluginContext.Operations.GetDefaultCredentials());
+                foreach (var pItem in tParams.context.Payments.Where(p => p.IsPrepay).ToList()) {
+                    tParams.service.DeletePaymentItem(pItem, tParams.order, tParams.service.GetDefaultCredentials());
+                    tParams.service.AddPaymentItem(pItem.Sum,
+                        pItem.AdditionalData as IPaymentItemAdditionalData, pItem.Type, tParams.order,
+                        tParams.service.GetDefaultCredentials());
+                    // Hack: TryEditCurrentPaymentScreen не обновляет элемент из оригинального заказа
+                    PluginContext.Operations.DeletePaymentItem(pItem,
+                        PluginContext.Operations.GetOrderById(tParams.context.OrderId),
+                        PluginContext.Operations.GetDefaultCredentials());
+                }
                 // Returning null makes no further change to the payment screen.
                 return null;
             });

@@ -45,11 +45,11 @@ namespace Resto.Front.Api.DrabeDex.Services.Http
             }
 
             Task<HttpResponseMessage> task = _httpClient.SendAsync(requestMessage);
-            // Wait wraps network failures in AggregateException, so the HttpRequestException catch
-            // in the generic overload does not see them.
-            task.Wait();
+            // GetResult rethrows network failures unwrapped, so the HttpRequestException catch in
+            // the generic overload sees them.
+            task.GetAwaiter().GetResult();
             Task<string> contentTask = task.Result.Content.ReadAsStringAsync();
-            contentTask.Wait();
+            contentTask.GetAwaiter().GetResult();
             
             string content = contentTask.Result;
             // The body is read before the status check so the service's error payload can be

@@ -218,7 +218,8 @@ namespace Resto.Front.Api.DrabeDex.Services.InvoiceFactory
         private InvoicesRequest CreateAdvanceRefundPrototype(ChequeTask chequeTask, OrderWrapper order, ReferenceData referenceData = null)
         {
             var refund = InvoicePrototype(chequeTask, order, referenceData);
-            // The refund total is the sum of the processed prepayments, not the cheque task sum.
+            // The refund total is the sum of the processed prepayments, not the cheque task sum;
+            // a partial refund then takes the cheque's sum instead.
             refund.TotalAmount = order.Payments.Where(p => p.IsPrepay && p.Status == PaymentStatus.Processed).Sum(p => p.Sum);
             refund.InvoiceType = DocumentType.Advance;
             refund.TransactionType = TransactionType.Refund;
@@ -247,15 +248,18 @@ namespace Resto.Front.Api.DrabeDex.Services.InvoiceFactory
         {
             var result = CreateAdvanceRefundPrototype(chequeTask, order, referenceData);
             var prepaySum = _referenceDataManager.PrepaymentSum(order.Id);
-            // Reference payments are required here. The sum for each payment type is replaced by
-            // the order result sum whenever the prepayments cover the whole order.
-            result.Payments = referenceData.ReferencePayments.GroupBy(p => p.PaymentType)
+            var rest = order.ResultSum;
+            // Without reference data there are no payments. Whenever the prepayments cover the
+            // whole order, the payment types together return the order result sum, each type
+            // taking at most its own sum.
+            result.Payments = referenceData?.ReferencePayments.GroupBy(p => p.PaymentType)
                 .Select(pGr =>
                 {
                     var sum = pGr.Sum(p => p.Amount);
                     if (prepaySum >= order.ResultSum)
                     {
-                        sum = order.ResultSum;
+                        sum = Math.Min(sum, rest);
+                        rest -= sum;
                     }
 
                     return new Payment
@@ -264,13 +268,15 @@ namespace Resto.Front.Api.DrabeDex.Services.InvoiceFactory
                         PaymentType = pGr.Key
                     };
                 })
-                .ToList();
+                .ToList() ?? new List<Payment>();
             return result;
         }
         
         private InvoicesRequest CreatePartialAdvancePaymentRefund(ChequeTask chequeTask, OrderWrapper order, ReferenceData referenceData = null)
         {
             var result = CreateAdvanceRefundPrototype(chequeTask, order, referenceData);
+            // Positions and payments cover only this cheque, and so does the total.
+            result.TotalAmount = chequeTask.ResultSum;
             var payment = new List<ChequePayment>(chequeTask.CashPayments);
             payment.AddRange(chequeTask.CardPayments);
             // Payments are grouped by their mapped payment type, so cash and card lines that map

@@ -61,7 +61,7 @@ namespace Resto.Front.Api.DrabeDex.Api.Models.OrderDataWrappers
 
 		public IRestaurantSection GetFirstSectionOrDefault()
 			=> PluginContext.Operations.GetTerminalsGroupRestaurantSections(RestaurantData.CurrentGroup)
-				.SingleOrDefault(s => s.Tables.Contains(Tables?[0]));
+				.SingleOrDefault(s => s.Tables.Contains(Tables?.FirstOrDefault()));
 	}
 
 	public class PaymentWrapper
