@@ -48,7 +48,7 @@ namespace Resto.Front.Api.DrabeDex
         #region IChequeTaskProcessor Members
 
         /// <summary>
-        /// Gets a value that determines whether the processor is primary. A primary processor is a unique processor whose functionality must viewManager supported by a payment device.
+        /// Gets a value that determines whether the processor is primary. A primary processor is a unique processor whose functionality must be supported by a payment device.
         /// </summary>
         public bool IsPrimary
         {
@@ -64,7 +64,7 @@ namespace Resto.Front.Api.DrabeDex
         /// <param name="chequeTask">The task on cheque.</param>
         /// <param name="device">Information about device.</param>
         /// <param name="chequeExtensions">Extensions to cheque.</param>
-        /// <param name="viewManager">The viewManager manager.</param>
+        /// <param name="viewManager">The view manager.</param>
         /// <returns>Returns a <see cref="BeforeDoChequeActionResult"/> value.</returns>
         public BeforeDoChequeActionResult BeforeDoChequeAction(
             ChequeTask chequeTask,
@@ -125,7 +125,7 @@ namespace Resto.Front.Api.DrabeDex
             var order = new OrderWrapper(_positionFactory, chequeTask.OrderId, pastOrderId);
 
             // False means no invoice is issued for this cheque at all.
-            if (!StornAdvancedPayments(chequeTask, order, out var IsRefudSent))
+            if (!StornAdvancedPayments(chequeTask, order, out var isRefundSent))
             {
                 return;
             }
@@ -135,22 +135,22 @@ namespace Resto.Front.Api.DrabeDex
 
             // A plain advance invoice with no reversal sent leaves the prepayment intact, so no
             // surplus is reversed.
-            if ((IsRefudSent) || (invoiceRequest.InvoiceType != DocumentType.Advance))
+            if ((isRefundSent) || (invoiceRequest.InvoiceType != DocumentType.Advance))
             {
                 StornPrepaymentDifference(chequeTask, order);
             }
         }
 
         /// <summary>
-        /// Returns whether the invoice should still be created; sets IsRefudSent when a reversal
+        /// Returns whether the invoice should still be created; sets isRefundSent when a reversal
         /// was issued at the service.
         /// </summary>
         private bool StornAdvancedPayments(
             ChequeTask chequeTask,
             OrderWrapper order,
-            out bool IsRefudSent)
+            out bool isRefundSent)
         {
-            IsRefudSent = false;
+            isRefundSent = false;
 
             // Deferred query; it is enumerated again by each check below.
             var prepayPayments = order.Payments.Where(p => p.IsPrepay);
@@ -161,28 +161,28 @@ namespace Resto.Front.Api.DrabeDex
             }
 
             // True when payments cover the result sum exactly or every payment is refunded.
-            var someCardPayment = order.Payments.Sum(p => p.Sum) == order.ResultSum
+            var isOrderPaid = order.Payments.Sum(p => p.Sum) == order.ResultSum
                 || order.Payments.All(p => p.Status == PaymentStatus.Refunded);
             var everythingPrepayRefunded = prepayPayments.All(p => p.Status == PaymentStatus.Refunded);
             var prepayRefunded = prepayPayments.Any(p => p.Status == PaymentStatus.Refunded);
 
             // Prepayments present but none refunded and not fully paid: invoice as usual with no
             // reversal.
-            if (!(prepayRefunded || someCardPayment))
+            if (!(prepayRefunded || isOrderPaid))
             {
                 return true;
             }
 
             // A pending prepayment blocks invoicing until it settles, unless the order is already
             // fully covered.
-            if (prepayPayments.Any(p => p.Status == PaymentStatus.Pending) && !(someCardPayment))
+            if (prepayPayments.Any(p => p.Status == PaymentStatus.Pending) && !(isOrderPaid))
             {
                 return false;
             }
 
             if ((chequeTask.IsRefund) && !(everythingPrepayRefunded))
             {
-                return someCardPayment;
+                return isOrderPaid;
             }
 
             // Refunded in current cafe session
@@ -193,7 +193,7 @@ namespace Resto.Front.Api.DrabeDex
 
             var prepaymentRefund = _t88Api.StornAdvancedPayment(chequeTask, order);
 
-            IsRefudSent = true;
+            isRefundSent = true;
 
             _documentPrinter.PrintInvoice(order, prepaymentRefund);
 
@@ -201,7 +201,7 @@ namespace Resto.Front.Api.DrabeDex
             // separate invoice follows.
             bool isOrderRefunded = (prepaymentRefund.TotalAmount > order.ResultSum) && (chequeTask.IsRefund);
 
-            return someCardPayment && !isOrderRefunded;
+            return isOrderPaid && !isOrderRefunded;
         }
 
         private void StornPrepaymentDifference(ChequeTask chequeTask, OrderWrapper order)
@@ -301,7 +301,7 @@ namespace Resto.Front.Api.DrabeDex
         /// </summary>
         /// <param name="correctionTask">The correction task.</param>
         /// <param name="device">Information about device.</param>
-        /// <param name="viewManager">The viewManager manager.</param>
+        /// <param name="viewManager">The view manager.</param>
         /// <returns>Returns a <see cref="BeforeDoChequeActionResult"/> value.</returns>
         public BeforeDoChequeActionResult BeforeDoFfd11CorrectionOnPaymentOrderAction(Ffd11CorrectionTask correctionTask,
                                                                                           ICashRegisterInfo device,
@@ -316,7 +316,7 @@ namespace Resto.Front.Api.DrabeDex
         /// <param name="correctionTask">The correction task.</param>
         /// <param name="result">The cheque action result.</param>
         /// <param name="device">Information about device.</param>
-        /// <param name="viewManager">The viewManager manager.</param>
+        /// <param name="viewManager">The view manager.</param>
         public void AfterDoFfd11CorrectionOnPaymentOrderAction(Ffd11CorrectionTask correctionTask,
                                                                 PostResult result,
                                                                 ICashRegisterInfo device,

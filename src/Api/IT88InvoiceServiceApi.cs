@@ -10,7 +10,7 @@ namespace Resto.Front.Api.DrabeDex.Api
 	{
 		void CheckAttention();
 
-		(InvoicesRequest requrst, InvoiceResult result) CreateInvoice(ChequeTask chequeTask, Guid? PastOrderId = null);
+		(InvoicesRequest request, InvoiceResult result) CreateInvoice(ChequeTask chequeTask, Guid? pastOrderId = null);
 
 		InvoiceResult CopyInvoice(IOrder order);
 

@@ -80,27 +80,27 @@ namespace Resto.Front.Api.DrabeDex.Api
 			return _httpClient.SendRequest<StatusResponse, object>(StatusPath, HttpMethod.Post);
 		}
 
-		public (InvoicesRequest requrst, InvoiceResult result) CreateInvoice(ChequeTask chequeTask, Guid? PastOrderId = null)
+		public (InvoicesRequest request, InvoiceResult result) CreateInvoice(ChequeTask chequeTask, Guid? pastOrderId = null)
 		{
-			Log.DebugInfo($"ChequeTask: {chequeTask}\n PastOrderId: {PastOrderId}");
-			var order = new OrderWrapper(_positionFactory, chequeTask.OrderId, PastOrderId);
+			Log.DebugInfo($"ChequeTask: {chequeTask}\n PastOrderId: {pastOrderId}");
+			var order = new OrderWrapper(_positionFactory, chequeTask.OrderId, pastOrderId);
 			// When the current order has no reference data, the past order's data is used; a null
-			// PastOrderId looks up Guid.Empty.
+			// pastOrderId looks up Guid.Empty.
 			var referenceData = _referenceDataManager.GetReferenceData(chequeTask.OrderId) ??
-								_referenceDataManager.GetReferenceData(PastOrderId.GetValueOrDefault());
+								_referenceDataManager.GetReferenceData(pastOrderId.GetValueOrDefault());
 
-			var ireuest = _invoiceFactory.CreateInvoiceRequest(chequeTask, order, referenceData);
-			Log.DebugInfo($"InvoiceRequest: {ireuest}");
-			var result = _httpClient.SendRequest<InvoiceResult, InvoicesRequest>(InvoicePath, HttpMethod.Post, ireuest, order.Id.ToString());
+			var invoiceRequest = _invoiceFactory.CreateInvoiceRequest(chequeTask, order, referenceData);
+			Log.DebugInfo($"InvoiceRequest: {invoiceRequest}");
+			var result = _httpClient.SendRequest<InvoiceResult, InvoicesRequest>(InvoicePath, HttpMethod.Post, invoiceRequest, order.Id.ToString());
 			Log.DebugInfo($"InvoiceResult: {result}");
 
 			// An advance payment resets the refunded flag and records the prepaid total, which is
 			// the sum of the payment amounts, so a later refund knows how much to reverse.
-			if (ireuest.InvoiceType == DocumentType.Advance && ireuest.TransactionType == TransactionType.Normal)
+			if (invoiceRequest.InvoiceType == DocumentType.Advance && invoiceRequest.TransactionType == TransactionType.Normal)
 			{
 				_referenceDataManager.SetIsPrepayRefunded(order.Id, false);
 				_referenceDataManager.UpdatePrepaymentSum(order.Id,
-					ireuest.Payments
+					invoiceRequest.Payments
 						.Sum(p => p.Amount));
 			}
 
@@ -113,18 +113,18 @@ namespace Resto.Front.Api.DrabeDex.Api
 					referenceData,
 					result,
 					chequeTask.PrepaymentIds.FirstOrDefault(),
-					ireuest);
+					invoiceRequest);
 			}
 			// The request is stored after it is sent; CopyInvoice later reads it back to reissue
 			// the invoice.
 			PluginContext.Operations.AddOrUpdateCustomData(ReferenceDataManager.InvoiceRequestKey(order.Id),
-				JsonConvert.SerializeObject(ireuest));
-			return (ireuest, result);
+				JsonConvert.SerializeObject(invoiceRequest));
+			return (invoiceRequest, result);
 		}
 
 		public InvoiceResult CopyInvoice(IOrder order)
 		{
-			Log.DebugInfo($"nOrder: {order}");
+			Log.DebugInfo($"Order: {order}");
 			var invoiceRequest = _referenceDataManager.GetInvoicesRequestData(order.Id);
 			var referenceData = _referenceDataManager.GetReferenceData(order.Id);
 			Log.DebugInfo($"ReferenceData: {referenceData}");
@@ -139,13 +139,13 @@ namespace Resto.Front.Api.DrabeDex.Api
 		public InvoiceResult StornAdvancedPayment(ChequeTask chequeTask, OrderWrapper order)
 		{
 			var referenceData = _referenceDataManager.GetReferenceData(order.Id);
-			var request = _invoiceFactory.CreateAdvancePaymentRefund(chequeTask, order, out bool abort, referenceData);
+			var request = _invoiceFactory.CreateAdvancePaymentRefund(chequeTask, order, out bool isPartialRefund, referenceData);
 			var result = _httpClient.SendRequest<InvoiceResult, InvoicesRequest>(
 				InvoicePath,
 				HttpMethod.Post,
 				request);
-			// The flag is set to true only when the factory did not abort building the refund.
-			_referenceDataManager.SetIsPrepayRefunded(order.Id, !abort);
+			// The prepayment counts as refunded only when the whole of it was reversed.
+			_referenceDataManager.SetIsPrepayRefunded(order.Id, !isPartialRefund);
 			_referenceDataManager.AddOrUpdateReferenceData(
 				order,
 				referenceData,
@@ -162,7 +162,7 @@ namespace Resto.Front.Api.DrabeDex.Api
 		public InvoiceResult StornAdvancedPayment(ChequeTask chequeTask, OrderWrapper order, decimal sum)
 		{
 			var referenceData = _referenceDataManager.GetReferenceData(order.Id);
-			var request = _invoiceFactory.CreateAdvancePaymentRefund(chequeTask, order, out bool abort, referenceData);
+			var request = _invoiceFactory.CreateAdvancePaymentRefund(chequeTask, order, out _, referenceData);
 			var position = request.Positions.FirstOrDefault(p => p.Name == Language.Prepayment);
 			if (position != null)
 			{
@@ -218,26 +218,26 @@ namespace Resto.Front.Api.DrabeDex.Api
 		{
 			try
 			{
-				var gsc = GetStatus();
-				Log.DebugInfo(JsonConvert.SerializeObject(gsc, Formatting.Indented));
+				var status = GetStatus();
+				Log.DebugInfo(JsonConvert.SerializeObject(status, Formatting.Indented));
 				Log.DebugInfo($"Status codes:\n"+
-						$"Gsc: {string.Join(", ", gsc?.Gsc)}\n" +
-						$"Mssc: {string.Join(", ", gsc?.Mssc)}");
+						$"Gsc: {string.Join(", ", status?.Gsc)}\n" +
+						$"Mssc: {string.Join(", ", status?.Mssc)}");
 				
 				// Any MSSC code, or a GSC code starting with the error prefix, stops the check,
 				// even when warnings or a PIN request are present as well.
-				if (gsc.Mssc.Any() || gsc.Gsc.Any(c => c.StartsWith(ErrorCodePrefix)))
-					throw new T88StatusException(gsc.Mssc, gsc.Gsc);
-				if (gsc.Gsc.Any(c => c.StartsWith(WarningCodePrefix))) {
-					PluginContext.Operations.AddWarningMessage($"FR88 warning codes: {string.Join(", ", gsc.Gsc.Where(c => c.StartsWith("1")))}",
+				if (status.Mssc.Any() || status.Gsc.Any(c => c.StartsWith(ErrorCodePrefix)))
+					throw new T88StatusException(status.Mssc, status.Gsc);
+				if (status.Gsc.Any(c => c.StartsWith(WarningCodePrefix))) {
+					PluginContext.Operations.AddWarningMessage($"FR88 warning codes: {string.Join(", ", status.Gsc.Where(c => c.StartsWith(WarningCodePrefix)))}",
 						this.GetType().Name, TimeSpan.FromSeconds(30));
 				}
-				if (gsc.Gsc.Contains(PinCodeRequiredCode))
+				if (status.Gsc.Contains(PinCodeRequiredCode))
 				{
 					SendPin();
 				}
 
-				return gsc;
+				return status;
 			}
 			catch (Exception ex)
 			{
