@@ -47,9 +47,9 @@ namespace Resto.Front.Api.DrabeDex.Api
             // HttpRequestException reaches the caller unwrapped.
             Task<HttpResponseMessage> httpResult = httpClient.SendAsync(request);
             httpResult.GetAwaiter().GetResult();
-            Task<string> task2 = httpResult.Result.Content.ReadAsStringAsync();
-            task2.GetAwaiter().GetResult();
-            string resultBody = task2.Result;
+            Task<string> contentTask = httpResult.Result.Content.ReadAsStringAsync();
+            contentTask.GetAwaiter().GetResult();
+            string resultBody = contentTask.Result;
 
             if (!httpResult.Result.IsSuccessStatusCode)
             {

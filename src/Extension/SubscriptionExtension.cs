@@ -19,7 +19,7 @@ namespace Resto.Front.Api.DrabeDex.Extension
 			// host.
 			subscriptions.Add(DIContainer.Instance);
 				subscriptions.Add(notificationService.CurrentCultureChanged
-					.Subscribe(xc => ReinitializeCultureSubscribe(xc.Item1, xc.Item2)));
+					.Subscribe(cultures => ReinitializeCultureSubscribe(cultures.Item1, cultures.Item2)));
 				// The processor comes from the container; the registration handle is kept so it is
 				// removed on Unsubscribe.
 				subscriptions.Add(operationService.RegisterChequeTaskProcessor(

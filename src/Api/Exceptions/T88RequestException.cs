@@ -9,15 +9,11 @@ namespace Resto.Front.Api.DrabeDex.Api.Exceptions
 	{
 		public Error Error { get; private set; }
 
-		/// <summary>
-		/// The property name starts with a lower-case letter, so the assignment needs this. to
-		/// reach it.
-		/// </summary>
-		public HttpStatusCode statusCode { get; private set; }
+		public HttpStatusCode StatusCode { get; private set; }
 
 		public T88RequestException(HttpStatusCode statusCode, Error error)
 		{
-			this.statusCode = statusCode;
+			StatusCode = statusCode;
 			Error = error;
 		}
 

@@ -61,9 +61,9 @@ namespace Resto.Front.Api.DrabeDex.Services.Cfg {
                     continue;
                 }
 
-                var str = $"{settingName} is null or empty";
-                PluginLog.DebugError(_log, str);
-                errorMessages.AppendLine(str);
+                var message = $"{settingName} is null or empty";
+                PluginLog.DebugError(_log, message);
+                errorMessages.AppendLine(message);
                 isValid = false;
             }
 

@@ -28,7 +28,7 @@ namespace Resto.Front.Api.DrabeDex.Services.EventHandlers {
         /// True only when prepaid items sum exactly to the order total; a partial prepayment leaves
         /// the order untouched.
         /// </summary>
-        private static bool IsOrderPrepared(IOrder order) => order.Payments
+        private static bool IsOrderPrepaid(IOrder order) => order.Payments
             .Where(p => p.IsPrepay)
             .Sum(p => p.Sum) == order.ResultSum;
 
@@ -36,7 +36,7 @@ namespace Resto.Front.Api.DrabeDex.Services.EventHandlers {
             (IOrder order, IViewManager viewManager) eventArgs) {
             var order = eventArgs.order;
 
-            if (!IsOrderPrepared(order)) {
+            if (!IsOrderPrepaid(order)) {
                 return;
             }
 

@@ -42,7 +42,7 @@ namespace Resto.Front.Api.DrabeDex.Services.EventHandlers {
 
             var orderNumberResult =
                 actParams.viewManager.ShowInputDialog(
-                    string.Format("Enter order number"),
+                    "Enter order number",
                     InputDialogTypes.Number);
             PluginLog.DebugInfo(PluginContext.Log, $"orderNumberResult: {orderNumberResult}");
 
