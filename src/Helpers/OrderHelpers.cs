@@ -107,14 +107,14 @@ namespace Resto.Front.Api.DrabeDex.Helpers
         internal static string Get88PaymentType(this ChequePayment chequePayment)
         {
             if (!PaymentTypes.TryGetValue(chequePayment.Name, out string result))
-                return "0";
+                return Get88DefaultPaymentType;
             return result;
         }
 
         internal static string Get88PaymentType(this PaymentWrapper payment)
         {
             if (!PaymentTypes.TryGetValue(payment.Type.Name, out string result))
-                return "0";
+                return Get88DefaultPaymentType;
             return result;
         }
         internal static string Get88DefaultPaymentType => "0";

@@ -20,7 +20,7 @@ namespace Resto.Front.Api.DrabeDex.Helpers
 
         private static IEnumerable<XElement> GetRender(InvoiceResult invoiceResult)
         {
-            Log.Info($"GetRenderFromFR88");
+            Log.Info("GetRenderFromFR88");
             // The last line of the journal is split off so the QR code can be printed just above
             // it. Trimming first stops a trailing newline from making an empty last line.
             var lines = invoiceResult.Journal.Trim().Split('\n');

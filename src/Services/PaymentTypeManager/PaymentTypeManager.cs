@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Resto.Front.Api.Data.Device.Tasks;
 using Resto.Front.Api.DrabeDex.Api.Models.OrderDataWrappers;
 using Resto.Front.Api.DrabeDex.Services.Cfg;
+using Resto.Front.Api.DrabeDex.Api;
 using Resto.Front.Api.DrabeDex.Extension;
 
 namespace Resto.Front.Api.DrabeDex.Services.PaymentTypeManager
@@ -23,7 +24,7 @@ namespace Resto.Front.Api.DrabeDex.Services.PaymentTypeManager
         {
             return PaymentTypes.TryGetValue(chequePayment.Name, out var paymentType)
                 ? paymentType
-                : "0";
+                : T88InvoiceServiceApi.DefaultPaymentType;
         }
 
         /// <summary>
@@ -33,7 +34,7 @@ namespace Resto.Front.Api.DrabeDex.Services.PaymentTypeManager
         {
             return PaymentTypes.TryGetValue(payment.Type.Name, out var paymentType)
                 ? paymentType
-                : "0";
+                : T88InvoiceServiceApi.DefaultPaymentType;
         }
     }
 }
